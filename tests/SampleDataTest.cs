@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using IXVANOR.Cam.DataService.ALTABEX;
+
+namespace IXVANOR.Cam.DataService.ALTABEX.Tests
+{
+    /// <summary>
+    /// Gives each test a copy of the sample data in a temporary folder, with an ini file pointing
+    /// at it.
+    /// </summary>
+    public abstract class SampleDataTest : IDisposable
+    {
+        protected readonly string m_Folder = Directory.CreateTempSubdirectory("altabex-").FullName;
+
+        protected SampleDataTest()
+        {
+            var source = Path.Combine(AppContext.BaseDirectory, "data");
+            File.Copy(Path.Combine(source, "altabex.json"), DataFile);
+            Directory.CreateDirectory(SolidDir);
+
+            foreach (var file in Directory.GetFiles(Path.Combine(source, "solids")))
+            {
+                File.Copy(file, Path.Combine(SolidDir, Path.GetFileName(file)));
+            }
+
+            File.WriteAllText(IniFile, $"[Data]\nDataFile={DataFile}\nSolidDir=\"{SolidDir}\"\n[System]\nUserId=TESTER\nLanguage=EN\nDataLang=DE\nConnectionString=cad\nProviderName=provider\nDataSource=localhost\nInitialCatalog=catalog\n");
+        }
+
+        protected string DataFile
+        {
+            get { return Path.Combine(m_Folder, "altabex.json"); }
+        }
+
+        protected string SolidDir
+        {
+            get { return Path.Combine(m_Folder, "solids"); }
+        }
+
+        protected string IniFile
+        {
+            get { return Path.Combine(m_Folder, "AltaBex.ini"); }
+        }
+
+        protected CamDataServiceClient Connect(bool debugMode = false)
+        {
+            var client = new CamDataServiceClient(IniFile, "MLCAM", "VERTEX", "TXF", debugMode);
+            client.Connect();
+            return client;
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(m_Folder, true);
+        }
+    }
+}
