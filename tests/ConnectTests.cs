@@ -1,5 +1,6 @@
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using IXVANOR.Cam.DataService.ALTABEX.Configuration;
 using IXVANOR.Cam.DataService.Contracts;
 using Xunit;
@@ -16,6 +17,14 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
 
             Assert.True(client.IsConnected);
             Assert.Equal(("TESTER", "EN", "DE", "cad", "provider", "localhost", "catalog"), (systemInfo.UserId, systemInfo.Language, systemInfo.DataLanguage, systemInfo.CadDestination, systemInfo.ProviderName, systemInfo.DataSource, systemInfo.InitialCatalog));
+        }
+
+        [Fact]
+        public void GetMachinesGivesEachMachineWithItsGroup()
+        {
+            using var client = Connect();
+
+            Assert.Equal(new[] { ("M-01", "DMU 50", "MG-MILL", "Milling centres"), ("M-02", "CTX 510", "MG-TURN", "Lathes") }, client.GetMachines().Select(m => (m.Id, m.Name, m.GroupId, m.GroupName)));
         }
 
         [Fact]
