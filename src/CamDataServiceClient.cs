@@ -1702,7 +1702,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
             Logger.Trace("[RequestFilter]");
             Logger.Trace($"ClassId: {requestFilter.ClassId}");
             // The ids are joined with "|" to keep them on one trace line.
-            Logger.Trace($"ParameterIds: {string.Join("|", requestFilter.ParameterIds)}");
+            Logger.Trace($"ParameterIds: {string.Join("|", requestFilter.ParameterIds ?? new List<string>())}");
             Logger.Trace("ParameterFilters:");
 
             var parameterFilters = requestFilter.ParameterFilters ?? Enumerable.Empty<Mapping.Tool.DataContracts.Filters.ParameterFilter>();
