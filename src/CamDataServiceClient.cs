@@ -1248,9 +1248,18 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 {
                     foreach (List<Tuple<string, string>> listListData in listListDatas)
                     {
-                        // Each row returned by GetListData becomes one SimpleToolList.
+                        // Each row returned by GetListData becomes one SimpleToolList, kept when it
+                        // equals each non-empty argument.
                         var toolList = listListData.ToToolList();
-                        toolLists.Add(toolList);
+
+                        if ((string.IsNullOrEmpty(materialId) || toolList.MaterialId == materialId) &&
+                            (string.IsNullOrEmpty(machineId) || toolList.MachineId == machineId) &&
+                            (string.IsNullOrEmpty(ncProgramId) || toolList.NcProgramId == ncProgramId) &&
+                            (string.IsNullOrEmpty(workpieceDescription) || toolList.WorkpieceDescription == workpieceDescription) &&
+                            (string.IsNullOrEmpty(toolListId) || toolList.Id == toolListId))
+                        {
+                            toolLists.Add(toolList);
+                        }
                     }
                 });
 
