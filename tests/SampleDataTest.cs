@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using IXVANOR.Cam.DataService.ALTABEX;
+using System.IO.Compression;
+using System.Linq;
 
 namespace IXVANOR.Cam.DataService.ALTABEX.Tests
 {
@@ -46,6 +48,17 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
             var client = new CamDataServiceClient(IniFile, "MLCAM", "VERTEX", "TXF", debugMode);
             client.Connect();
             return client;
+        }
+
+        /// <summary>
+        /// The names of a zip's entries, ordered.
+        /// </summary>
+        protected static List<string> EntryNames(Stream zip)
+        {
+            using (var archive = new ZipArchive(zip))
+            {
+                return archive.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal).ToList();
+            }
         }
 
         public void Dispose()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using IXVANOR.Cam.DataService.ALTABEX;
 using IXVANOR.Cam.DataService.Contracts;
 using IXVANOR.Mapping.Tool.DataContracts.Filters;
 using IXVANOR.Mapping.Tool.DataContracts.Models;
@@ -153,7 +152,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
 
                 return string.Join("\n", tools.Select(t => t.Id + ": " + string.Join(", ", t.Parameters.OrderBy(p => p.Id, StringComparer.Ordinal).Select(p => p.Id + "=" + string.Join("/", p.Values.Select(v => v.Value))))))
                     + "\n" + string.Join(", ", client.GetMappedToolList("L-100").Parameters.Select(p => p.Id + "=" + p.Values.Single().Value))
-                    + "\n" + string.Join(", ", ToolTests.EntryNames(client.GetFilePackage("EM10")).Concat(client.GetFileInfos("EM10").Select(f => f.FileName)))
+                    + "\n" + string.Join(", ", EntryNames(client.GetFilePackage("EM10")).Concat(client.GetFileInfos("EM10").Select(f => f.FileName)))
                     + "\n" + string.Join(", ", client.GetToolList("L-300").ToolListEntries.Select(e => e.EntryId + "@" + e.ListPosition));
             }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using IXVANOR.Cam.DataService.Contracts;
@@ -138,14 +137,6 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
             Assert.True(await client.TransferListAsync(new ToolList { Id = "L-300", ToolListEntries = new List<ToolListEntry>() }, false, null));
             Assert.Equal("TESTER", (await client.GetSystemDataAsync()).UserId);
             Assert.Equal(2, (await client.GetMachinesAsync()).Count);
-        }
-
-        internal static List<string> EntryNames(Stream zip)
-        {
-            using (var archive = new ZipArchive(zip))
-            {
-                return archive.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal).ToList();
-            }
         }
     }
 }
