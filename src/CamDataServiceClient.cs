@@ -151,11 +151,17 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 
             // The tool engine is initialized before the list engine. If InitMapping throws,
             // InitListMapping never runs, and the exception reaches the caller as
-            // Contracts.InitializationException.
-            if (!m_IsConnected)
+            // Contracts.InitializationException. A later Connect initializes each engine that is
+            // not connected yet.
+            if (!m_IsConnected || !m_IsListConnected)
             {
                 Logger.Info("Connecting IXVANOR V4 environment...");
-                InitMapping(m_MappingEngineInitFunc, m_MasterSystemId, m_TargetSystemId, m_SolidConverterSystemId);
+
+                if (!m_IsConnected)
+                {
+                    InitMapping(m_MappingEngineInitFunc, m_MasterSystemId, m_TargetSystemId, m_SolidConverterSystemId);
+                }
+
                 InitListMapping(m_MappingEngineInitFunc, m_MasterSystemId, m_TargetSystemId, m_SolidConverterSystemId);
             }
         }

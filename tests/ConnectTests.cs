@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
@@ -59,6 +60,31 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
         }
 
         [Fact]
+        public void ConnectAgainRetriesTheListEngineWhenOnlyItFailed()
+        {
+            var data = File.ReadAllText(DataFile);
+            var standardError = Console.Error;
+            using var client = new CamDataServiceClient(IniFile, "MLCAM", "VERTEX");
+            // The data file is gone from the moment the tool engine has connected, so the list
+            // engine fails.
+            Console.SetError(new LogHook("Mapping initialized", () => File.Delete(DataFile)));
+
+            try
+            {
+                Assert.Throws<InitializationException>(client.Connect);
+            }
+            finally
+            {
+                Console.SetError(standardError);
+            }
+
+            File.WriteAllText(DataFile, data);
+            client.Connect();
+
+            Assert.Equal("L-100", client.GetMappedToolList("L-100").Id);
+        }
+
+        [Fact]
         public void SystemThatTheDataDoesNotListLeavesTheToolMethodsUninitialized()
         {
             using var client = new CamDataServiceClient(IniFile, "MLCAM", "NOSYSTEM");
@@ -76,6 +102,33 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
 
             Assert.Throws<InitializationException>(() => client.IsToolAvailable("T-1001"));
             Assert.Throws<InitializationException>(() => client.GetMappedToolList("L-100"));
+        }
+
+        /// <summary>
+        /// Standard error that runs an action once, when this thread first logs a line holding the
+        /// given text.
+        /// </summary>
+        private sealed class LogHook : StringWriter
+        {
+            private readonly int m_ThreadId = Environment.CurrentManagedThreadId;
+            private readonly string m_Text;
+            private Action m_Action;
+
+            public LogHook(string text, Action action)
+            {
+                m_Text = text;
+                m_Action = action;
+            }
+
+            public override void WriteLine(string value)
+            {
+                if (m_Action != null && Environment.CurrentManagedThreadId == m_ThreadId && value.Contains(m_Text))
+                {
+                    var action = m_Action;
+                    m_Action = null;
+                    action();
+                }
+            }
         }
 
         /// <summary>
