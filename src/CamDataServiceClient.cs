@@ -477,72 +477,77 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 throw new Contracts.InitializationException(Properties.Resources.InitializationFailureMessage);
             }
 
-            // An id the engine cannot map gives a null result, not an exception.
-            if (!InitMappingByEntryId(toolId))
+            // m_Lock is held from loading the tool to reading it, so no other call loads another
+            // entry into m_MappingEngine in between.
+            lock (m_Lock)
             {
-                return null;
-            }
-
-            try
-            {
-                //load destination param mappings by id
-                var mappingVals = new Dictionary<string, MappingVal>();
-
-                lock (m_Lock)
+                // An id the engine cannot map gives a null result, not an exception.
+                if (!InitMappingByEntryId(toolId))
                 {
-                    ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
+                    return null;
+                }
+
+                try
+                {
+                    //load destination param mappings by id
+                    var mappingVals = new Dictionary<string, MappingVal>();
+
+                    lock (m_Lock)
                     {
-                        m_MappingEngine.GetDestParameterMap(ref mappingVals, true);
-                    });
-                }
+                        ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
+                        {
+                            m_MappingEngine.GetDestParameterMap(ref mappingVals, true);
+                        });
+                    }
 
-                if (m_DebugMode)
-                {
-                    LogMappingVals(mappingVals);
-                }
-
-                var tool = new Mapping.Tool.DataContracts.Models.Tool();
-
-                lock (m_Lock)
-                {
-                    ExecuteBlock("Conversion to Tool structure", () =>
+                    if (m_DebugMode)
                     {
-                        // All of these getters read from the entry that the last InitAndMap loaded
-                        // into m_MappingEngine.
-                        tool.Id = m_MappingEngine.GetItemId();
-                        tool.ClassId = m_MappingEngine.GetDestClassId();
-                        tool.GroupId = m_MappingEngine.GetDestClassGroupId();
-                        tool.AssetId = m_MappingEngine.GetCadId();
-                        // A tool type of 1 means Milling. Any other value, including 0 or an
-                        // unknown code, maps to Turning.
-                        tool.ToolType = m_MappingEngine.GetToolType() == 1 ? Mapping.Tool.DataContracts.Models.ToolType.Milling : Mapping.Tool.DataContracts.Models.ToolType.Turning;
-                        // A value of 2 means Metric. Any other value maps to Inch.
-                        tool.UnitOfMeasure = m_MappingEngine.GetMetricOrInch() == 2 ? Mapping.Tool.DataContracts.Models.UnitOfMeasure.Metric : Mapping.Tool.DataContracts.Models.UnitOfMeasure.Inch;
-                        // The parameter order follows the enumeration of the dictionary values.
-                        tool.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
-                    });
+                        LogMappingVals(mappingVals);
+                    }
+
+                    var tool = new Mapping.Tool.DataContracts.Models.Tool();
+
+                    lock (m_Lock)
+                    {
+                        ExecuteBlock("Conversion to Tool structure", () =>
+                        {
+                            // All of these getters read from the entry that the last InitAndMap loaded
+                            // into m_MappingEngine.
+                            tool.Id = m_MappingEngine.GetItemId();
+                            tool.ClassId = m_MappingEngine.GetDestClassId();
+                            tool.GroupId = m_MappingEngine.GetDestClassGroupId();
+                            tool.AssetId = m_MappingEngine.GetCadId();
+                            // A tool type of 1 means Milling. Any other value, including 0 or an
+                            // unknown code, maps to Turning.
+                            tool.ToolType = m_MappingEngine.GetToolType() == 1 ? Mapping.Tool.DataContracts.Models.ToolType.Milling : Mapping.Tool.DataContracts.Models.ToolType.Turning;
+                            // A value of 2 means Metric. Any other value maps to Inch.
+                            tool.UnitOfMeasure = m_MappingEngine.GetMetricOrInch() == 2 ? Mapping.Tool.DataContracts.Models.UnitOfMeasure.Metric : Mapping.Tool.DataContracts.Models.UnitOfMeasure.Inch;
+                            // The parameter order follows the enumeration of the dictionary values.
+                            tool.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
+                        });
+                    }
+
+                    return tool;
                 }
+                catch (ClrTlsExtWrapper.WrapperException.InternalException ex)
+                {
+                    Logger.Error("InternalException in GetTool()! Check V4 log file for further details.");
+                    Logger.Error($"Message: {ex.Message}");
+                    Logger.Error($"ErrorMode: {ex.GetErrorMode()}");
+                    Logger.Error($"ErrMsgNr: {ex.GetErrMsgNr()}");
+                    Logger.Error($"ErrMsgParamList: [{string.Join("] / [ ", ex.GetErrMsgParamList())}]");
+                    Logger.Error($"LastInnerMsg: {ex.GetLastInnerMsg()}");
 
-                return tool;
-            }
-            catch (ClrTlsExtWrapper.WrapperException.InternalException ex)
-            {
-                Logger.Error("InternalException in GetTool()! Check V4 log file for further details.");
-                Logger.Error($"Message: {ex.Message}");
-                Logger.Error($"ErrorMode: {ex.GetErrorMode()}");
-                Logger.Error($"ErrMsgNr: {ex.GetErrMsgNr()}");
-                Logger.Error($"ErrMsgParamList: [{string.Join("] / [ ", ex.GetErrMsgParamList())}]");
-                Logger.Error($"LastInnerMsg: {ex.GetLastInnerMsg()}");
+                    throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Exception occured in GetTool()! Check V4 log file for further details.");
+                    Logger.Error($"Error Type: {ex.GetType().FullName}");
+                    Logger.Error($"Message: {ex.Message}");
 
-                throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Exception occured in GetTool()! Check V4 log file for further details.");
-                Logger.Error($"Error Type: {ex.GetType().FullName}");
-                Logger.Error($"Message: {ex.Message}");
-
-                throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                    throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                }
             }
         }
 
@@ -873,63 +878,66 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 throw new Contracts.InitializationException(Properties.Resources.InitializationFailureMessage);
             }
 
-            // An unknown list id gives a null result, not an exception.
-            if (!InitListMappingByEntryId(toolListId))
+            // m_Lock is held from loading the list to reading it, so no other call loads
+            // another entry into m_ListMappingEngine in between.
+            lock (m_Lock)
             {
-                return null;
-            }
-
-            try
-            {
-                //load destination param mappings by id
-                var mappingVals = new Dictionary<string, MappingVal>();
-                // Here the lock is taken inside the timed block, so the logged time also includes
-                // any wait for m_Lock.
-                ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
+                // An unknown list id gives a null result, not an exception.
+                if (!InitListMappingByEntryId(toolListId))
                 {
-                    lock (m_Lock)
-                    {
-                        m_ListMappingEngine.GetDestParameterMap(ref mappingVals, false);
-                    }
-                });
-
-                if (m_DebugMode)
-                {
-                    LogMappingVals(mappingVals);
+                    return null;
                 }
 
-                var toolList = new Mapping.Tool.DataContracts.Models.MappedToolList();
-
-                ExecuteBlock("Conversion to MappedToolList structure", () =>
+                try
                 {
-                    lock (m_Lock)
+                    //load destination param mappings by id
+                    var mappingVals = new Dictionary<string, MappingVal>();
+                    ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
                     {
-                        toolList.Id = m_ListMappingEngine.GetItemId();
-                        toolList.ClassId = m_ListMappingEngine.GetDestClassId();
-                        toolList.GroupId = m_ListMappingEngine.GetDestClassGroupId();
-                        toolList.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
+                        lock (m_Lock)
+                        {
+                            m_ListMappingEngine.GetDestParameterMap(ref mappingVals, false);
+                        }
+                    });
+
+                    if (m_DebugMode)
+                    {
+                        LogMappingVals(mappingVals);
                     }
-                });
 
-                return toolList;
-            }
-            catch (ClrTlsExtWrapper.WrapperException.InternalException ex)
-            {
-                Logger.Error("InternalException in GetMappedToolList()! Check V4 log file for further details.");
-                Logger.Error($"Message: {ex.Message}");
-                Logger.Error($"ErrorMode: {ex.GetErrorMode()}");
-                Logger.Error($"ErrMsgNr: {ex.GetErrMsgNr()}");
-                Logger.Error($"ErrMsgParamList: [{string.Join("] / [ ", ex.GetErrMsgParamList())}]");
-                Logger.Error($"LastInnerMsg: {ex.GetLastInnerMsg()}");
-                throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
-            }
-            catch (Exception ex)
-            {
-                Logger.Error("Exception occured in GetMappedToolList()! Check V4 log file for further details.");
-                Logger.Error($"Error Type: {ex.GetType().FullName}");
-                Logger.Error($"Message: {ex.Message}");
+                    var toolList = new Mapping.Tool.DataContracts.Models.MappedToolList();
 
-                throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                    ExecuteBlock("Conversion to MappedToolList structure", () =>
+                    {
+                        lock (m_Lock)
+                        {
+                            toolList.Id = m_ListMappingEngine.GetItemId();
+                            toolList.ClassId = m_ListMappingEngine.GetDestClassId();
+                            toolList.GroupId = m_ListMappingEngine.GetDestClassGroupId();
+                            toolList.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
+                        }
+                    });
+
+                    return toolList;
+                }
+                catch (ClrTlsExtWrapper.WrapperException.InternalException ex)
+                {
+                    Logger.Error("InternalException in GetMappedToolList()! Check V4 log file for further details.");
+                    Logger.Error($"Message: {ex.Message}");
+                    Logger.Error($"ErrorMode: {ex.GetErrorMode()}");
+                    Logger.Error($"ErrMsgNr: {ex.GetErrMsgNr()}");
+                    Logger.Error($"ErrMsgParamList: [{string.Join("] / [ ", ex.GetErrMsgParamList())}]");
+                    Logger.Error($"LastInnerMsg: {ex.GetLastInnerMsg()}");
+                    throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("Exception occured in GetMappedToolList()! Check V4 log file for further details.");
+                    Logger.Error($"Error Type: {ex.GetType().FullName}");
+                    Logger.Error($"Message: {ex.Message}");
+
+                    throw new InternalDataServiceException("Error while loading tool or parameter mappings!");
+                }
             }
         }
         
@@ -998,56 +1006,60 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 
                         // Loads the tool named by the list entry into m_MappingEngine. The getters
                         // below then read this tool, not the list. If InitAndMap returns false,
-                        // the result is null.
-                        if (!InitMappingByEntryId(toolId))
+                        // the result is null. m_Lock is held from loading the tool and the list to
+                        // reading them, so no other call loads another entry in between.
+                        lock (m_Lock)
                         {
-                            tool = null;
-                        }
-                        else
-                        {
-                            lock (m_Lock)
+                            if (!InitMappingByEntryId(toolId))
                             {
-                                ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
+                                tool = null;
+                            }
+                            else
+                            {
+                                lock (m_Lock)
                                 {
-                                    m_MappingEngine.GetDestParameterMap(ref mappingVals, true);
-                                });
-                            }
+                                    ExecuteBlock("Mapping engine call for GetDestParameterMap()", () =>
+                                    {
+                                        m_MappingEngine.GetDestParameterMap(ref mappingVals, true);
+                                    });
+                                }
 
-                            // MergeWithListMap reads the list entry that is currently loaded in
-                            // m_ListMappingEngine, so toolListId is loaded again right before the
-                            // merge. It is called directly rather than through
-                            // InitListMappingByEntryId, so no list dump is written in debug mode.
-                            m_ListMappingEngine.InitAndMap(toolListId);
-                            // This must come after GetDestParameterMap has filled mappingVals with
-                            // the tool's own parameters. The merge then adds, by reference, the
-                            // values of the list entry at listPosition for toolId.
-                            m_ListMappingEngine.MergeWithListMap(ref mappingVals, listPosition, toolId);
+                                // MergeWithListMap reads the list entry that is currently loaded in
+                                // m_ListMappingEngine, so toolListId is loaded again right before the
+                                // merge. It is called directly rather than through
+                                // InitListMappingByEntryId, so no list dump is written in debug mode.
+                                m_ListMappingEngine.InitAndMap(toolListId);
+                                // This must come after GetDestParameterMap has filled mappingVals with
+                                // the tool's own parameters. The merge then adds, by reference, the
+                                // values of the list entry at listPosition for toolId.
+                                m_ListMappingEngine.MergeWithListMap(ref mappingVals, listPosition, toolId);
 
-                            if (m_DebugMode)
-                            {
-                                LogMappingVals(mappingVals);
-                            }
-
-                            var mergedTool = new Mapping.Tool.DataContracts.Models.Tool();
-
-                            lock (m_Lock)
-                            {
-                                ExecuteBlock("Conversion to Tool structure", () =>
+                                if (m_DebugMode)
                                 {
-                                    mergedTool.Id = m_MappingEngine.GetItemId();
-                                    mergedTool.ClassId = m_MappingEngine.GetDestClassId();
-                                    mergedTool.GroupId = m_MappingEngine.GetDestClassGroupId();
-                                    mergedTool.AssetId = m_MappingEngine.GetCadId();
-                                    // The same code mapping as in GetTool: 1 means Milling and
-                                    // anything else means Turning; for units, 2 means Metric and
-                                    // anything else means Inch.
-                                    mergedTool.ToolType = m_MappingEngine.GetToolType() == 1 ? Mapping.Tool.DataContracts.Models.ToolType.Milling : Mapping.Tool.DataContracts.Models.ToolType.Turning;
-                                    mergedTool.UnitOfMeasure = m_MappingEngine.GetMetricOrInch() == 2 ? Mapping.Tool.DataContracts.Models.UnitOfMeasure.Metric : Mapping.Tool.DataContracts.Models.UnitOfMeasure.Inch;
-                                    mergedTool.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
-                                });
-                            }
+                                    LogMappingVals(mappingVals);
+                                }
 
-                            tool = mergedTool;
+                                var mergedTool = new Mapping.Tool.DataContracts.Models.Tool();
+
+                                lock (m_Lock)
+                                {
+                                    ExecuteBlock("Conversion to Tool structure", () =>
+                                    {
+                                        mergedTool.Id = m_MappingEngine.GetItemId();
+                                        mergedTool.ClassId = m_MappingEngine.GetDestClassId();
+                                        mergedTool.GroupId = m_MappingEngine.GetDestClassGroupId();
+                                        mergedTool.AssetId = m_MappingEngine.GetCadId();
+                                        // The same code mapping as in GetTool: 1 means Milling and
+                                        // anything else means Turning; for units, 2 means Metric and
+                                        // anything else means Inch.
+                                        mergedTool.ToolType = m_MappingEngine.GetToolType() == 1 ? Mapping.Tool.DataContracts.Models.ToolType.Milling : Mapping.Tool.DataContracts.Models.ToolType.Turning;
+                                        mergedTool.UnitOfMeasure = m_MappingEngine.GetMetricOrInch() == 2 ? Mapping.Tool.DataContracts.Models.UnitOfMeasure.Metric : Mapping.Tool.DataContracts.Models.UnitOfMeasure.Inch;
+                                        mergedTool.Parameters = mappingVals.Values.Select(v => v.ToParameter()).ToList();
+                                    });
+                                }
+
+                                tool = mergedTool;
+                            }
                         }
                     }
                 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace IXVANOR.Cam.DataService.ALTABEX.Tests
 {
@@ -59,6 +60,16 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
             {
                 return archive.Entries.Select(e => e.FullName).OrderBy(n => n, StringComparer.Ordinal).ToList();
             }
+        }
+
+        /// <summary>
+        /// Runs each call 50 times on a thread of its own, all threads at once, and gives the results
+        /// call by call.
+        /// </summary>
+        protected static async Task<List<T>> OnThreadsOfTheirOwn<T>(IEnumerable<Func<T>> calls)
+        {
+            var results = await Task.WhenAll(calls.Select(call => Task.Factory.StartNew(() => Enumerable.Range(0, 50).Select(i => call()).ToList(), TaskCreationOptions.LongRunning)));
+            return results.SelectMany(r => r).ToList();
         }
 
         public void Dispose()

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using IXVANOR.Cam.DataService.Contracts;
 using IXVANOR.Mapping.Tool.DataContracts.Filters;
 using IXVANOR.Mapping.Tool.DataContracts.Models;
@@ -91,6 +92,26 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
             Assert.Equal(6.800m, tool.Parameters.Single(p => p.Id == "D").Values.Single().Value);
             Assert.Equal(new object[] { "2", "45", "20" }, new[] { "TOOLNUMBER", "CUTTIME", "TECHNOPOS" }.Select(id => tool.Parameters.Single(p => p.Id == id).Values.Single().Value));
             Assert.DoesNotContain(tool.Parameters, p => p.Id == "MAGAZINE");
+        }
+
+        [Fact]
+        public async Task ConcurrentListMappingCallsEachGiveTheirOwnEntry()
+        {
+            using var client = Connect();
+            var positions = new[] { 1, 2, 1, 2 };
+            var listIds = new[] { "L-100", "L-200", "L-100", "L-200" };
+            var results = await OnThreadsOfTheirOwn(positions.Select(position => (Func<(string, object)>)(() =>
+            {
+                var tool = client.GetToolMergedWithListMapping("L-100", position);
+                return (tool.Id, tool.Parameters.Single(p => p.Id == "TOOLNUMBER").Values.Single().Value);
+            })).Concat(listIds.Select(id => (Func<(string, object)>)(() =>
+            {
+                var toolList = client.GetMappedToolList(id);
+                return (toolList.Id, toolList.Parameters.Single(p => p.Id == "NCPROGRAM").Values.Single().Value);
+            }))));
+            var expected = positions.Select(p => p == 1 ? ("T-1001", "1") : ("T-1002", "2")).Concat(listIds.Select(id => id == "L-100" ? ("L-100", "O1000") : ("L-200", "O2000")));
+
+            Assert.Equal(expected.SelectMany(e => Enumerable.Repeat<(string, object)>(e, 50)), results);
         }
 
         [Fact]

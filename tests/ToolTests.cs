@@ -48,6 +48,20 @@ namespace IXVANOR.Cam.DataService.ALTABEX.Tests
         }
 
         [Fact]
+        public async Task ConcurrentGetToolCallsEachGiveTheirOwnTool()
+        {
+            using var client = Connect();
+            var ids = new[] { "T-1001", "T-1002", "T-1001", "T-1002", "T-1001", "T-1002", "T-1001", "T-1002" };
+            var tools = await OnThreadsOfTheirOwn(ids.Select(id => (Func<(string, string, object)>)(() =>
+            {
+                var tool = client.GetTool(id);
+                return (tool.Id, tool.AssetId, tool.Parameters.Single(p => p.Id == "D").Values.Single().Value);
+            })));
+
+            Assert.Equal(ids.SelectMany(id => Enumerable.Repeat<(string, string, object)>(id == "T-1001" ? ("T-1001", "EM10", 10.000m) : ("T-1002", "DR68", 6.800m), 50)), tools);
+        }
+
+        [Fact]
         public void GetToolsGivesTheToolsOfTheDestinationClass()
         {
             using var client = Connect();
