@@ -228,15 +228,15 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 GroupId = mappingValues[7].m_Val[0].sVal,
                 AssetId = mappingValues[3].m_Val[0].sVal,
                 LastChanged = ToLastModified(mappingValues),
-                Parameters = mappingValues.AsParallel().Where(v => !v.m_sParameterId.Equals("_Id") &&
-                                                                   !v.m_sParameterId.Equals("_Name") &&
-                                                                   !v.m_sParameterId.Equals("_Name2") &&
-                                                                   !v.m_sParameterId.Equals("_CadId") &&
-                                                                   !v.m_sParameterId.Equals("_ToolType") &&
-                                                                   !v.m_sParameterId.Equals("_MetricOrInch") &&
-                                                                   !v.m_sParameterId.Equals("_DestClassId") &&
-                                                                   !v.m_sParameterId.Equals("_DestClassGroupId") &&
-                                                                   !v.m_sParameterId.Equals("_LastChangeTimestamp"))
+                Parameters = mappingValues.AsParallel().AsOrdered().Where(v => !v.m_sParameterId.Equals("_Id") &&
+                                                                               !v.m_sParameterId.Equals("_Name") &&
+                                                                               !v.m_sParameterId.Equals("_Name2") &&
+                                                                               !v.m_sParameterId.Equals("_CadId") &&
+                                                                               !v.m_sParameterId.Equals("_ToolType") &&
+                                                                               !v.m_sParameterId.Equals("_MetricOrInch") &&
+                                                                               !v.m_sParameterId.Equals("_DestClassId") &&
+                                                                               !v.m_sParameterId.Equals("_DestClassGroupId") &&
+                                                                               !v.m_sParameterId.Equals("_LastChangeTimestamp"))
                                           .Select(ToParameter).ToList()
             };
         }
