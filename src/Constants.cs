@@ -4,7 +4,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 	/// Holds the shared key names both sides of the tool data exchange must agree on; changing any
 	/// string value breaks matching with data written under the old name.
 	/// </summary>
-	internal static class Contants
+	internal static class Constants
 	{
 		internal static class MappingConstants
 		{
@@ -24,7 +24,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 
 			public const string ListDataListIdKey = "LISTID";
 			public const string ListDataNcProgramKey = "NCPROGRAM";
-			public const string ListDataPartNamekey = "PARTNAME";
+			public const string ListDataPartNameKey = "PARTNAME";
 			public const string ListDataMaterialIdKey = "MATERIALID";
 			public const string ListDataMaterialNameKey = "MATERIALNAME";
 			public const string ListDataMachineIdKey = "MACHINEID";
