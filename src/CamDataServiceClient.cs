@@ -986,7 +986,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 // plain decimal string. For example, listPosition 3 matches "3" but not "03" or "
                 // 3". If no entry matches, or the matching entry has no "ID" item, the method
                 // returns null instead of throwing.
-                var listData = listListDatas.FirstOrDefault(lld => lld.Any(ld => ld.Item1 == "LISTLISTPOS" && ld.Item2 == listPosition.ToString()));
+                var listData = listListDatas.FirstOrDefault(lld => lld.Any(ld => ld.Item1 == Constants.MappingConstants.ListPositionKey && ld.Item2 == listPosition.ToString()));
 
                 if (listData == null)
                 {
@@ -994,7 +994,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 }
                 else
                 {
-                    var toolIdTuple = listData.FirstOrDefault(ld => ld.Item1 == "ID");
+                    var toolIdTuple = listData.FirstOrDefault(ld => ld.Item1 == Constants.MappingConstants.EntryIdKey);
 
                     if (toolIdTuple == null)
                     {

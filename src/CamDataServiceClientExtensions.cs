@@ -15,6 +15,7 @@ using IXVANOR.Mapping.Tool.DataContracts;
 using IXVANOR.Mapping.Tool.DataContracts.FileHandling;
 using IXVANOR.Mapping.Tool.DataContracts.Filters;
 using IXVANOR.Mapping.Tool.DataContracts.Models;
+using static IXVANOR.Cam.DataService.ALTABEX.Constants;
 using Tool = IXVANOR.Mapping.Tool.DataContracts.Models.Tool;
 
 namespace IXVANOR.Cam.DataService.ALTABEX
@@ -162,7 +163,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     Category = mappingVal.Category.ToCategory(),
                     MandatoryFlag = mappingVal.MandatoryFlag == 1,
                     HiddenFlag = mappingVal.HiddenFlag == 1,
-                    Order = mappingVal.SortPos == -32768 ? (int?)null : mappingVal.SortPos,
+                    Order = mappingVal.SortPos == MappingConstants.SHRT_MIN ? (int?)null : mappingVal.SortPos,
                     Values = mappingVal.Val.Select(v => v.ToValue(fieldInfo.Type, mappingVal.sParameterId)).ToList()
                 };
 
@@ -228,15 +229,15 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 GroupId = mappingValues[7].m_Val[0].sVal,
                 AssetId = mappingValues[3].m_Val[0].sVal,
                 LastChanged = ToLastModified(mappingValues),
-                Parameters = mappingValues.AsParallel().AsOrdered().Where(v => !v.m_sParameterId.Equals("_Id") &&
-                                                                               !v.m_sParameterId.Equals("_Name") &&
-                                                                               !v.m_sParameterId.Equals("_Name2") &&
-                                                                               !v.m_sParameterId.Equals("_CadId") &&
-                                                                               !v.m_sParameterId.Equals("_ToolType") &&
-                                                                               !v.m_sParameterId.Equals("_MetricOrInch") &&
-                                                                               !v.m_sParameterId.Equals("_DestClassId") &&
-                                                                               !v.m_sParameterId.Equals("_DestClassGroupId") &&
-                                                                               !v.m_sParameterId.Equals("_LastChangeTimestamp"))
+                Parameters = mappingValues.AsParallel().AsOrdered().Where(v => !v.m_sParameterId.Equals(MappingConstants.ToolIdColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.NameColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.SecondNameColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.CadIdColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.ToolTypeColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.MetricOrInchColumnParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.DestClassIdParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.DestClassGroupIdParameterId) &&
+                                                                               !v.m_sParameterId.Equals(MappingConstants.LastChangeTimestampParameterId))
                                           .Select(ToParameter).ToList()
             };
         }
@@ -481,13 +482,13 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         {
             // Keys are looked up by exact, case-sensitive match. A key that is missing gives null
             // for that property.
-            string userId = systemDataList.GetValueOrDefault("UserId");
-            string language = systemDataList.GetValueOrDefault("Language");
-            string dataLanguage = systemDataList.GetValueOrDefault("DataLang");
-            string cadDestination = systemDataList.GetValueOrDefault("ConnectionString");
-            string providerName = systemDataList.GetValueOrDefault("ProviderName");
-            string dataSource = systemDataList.GetValueOrDefault("DataSource");
-            string initialCatalog = systemDataList.GetValueOrDefault("InitialCatalog");
+            string userId = systemDataList.GetValueOrDefault(SystemDataConstants.UserIdKey);
+            string language = systemDataList.GetValueOrDefault(SystemDataConstants.LanguageKey);
+            string dataLanguage = systemDataList.GetValueOrDefault(SystemDataConstants.DataLanguageKey);
+            string cadDestination = systemDataList.GetValueOrDefault(SystemDataConstants.ConnectionStringKey);
+            string providerName = systemDataList.GetValueOrDefault(SystemDataConstants.ProviderNameKey);
+            string dataSource = systemDataList.GetValueOrDefault(SystemDataConstants.DataSourceKey);
+            string initialCatalog = systemDataList.GetValueOrDefault(SystemDataConstants.InitialCatalogKey);
 
             return new SystemInfo
                 {
