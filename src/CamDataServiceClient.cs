@@ -1194,7 +1194,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     toolList.Id = toolListId;
                     // Each row of list data becomes one ToolListEntry, in the order the engine
                     // returned them.
-                    toolList.ToolListEntries = listListDatas.Select(ld => ld.ToolListEntry()).ToList();
+                    toolList.ToolListEntries = listListDatas.Select(ld => ld.ToToolListEntry()).ToList();
                 });
 
                 return toolList;

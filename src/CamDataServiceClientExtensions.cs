@@ -86,10 +86,10 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         /// lazy search is forced inside the timed action by AddRange, so the trace covers the whole
         /// scan.
         /// </summary>
-        public static List<FileInfo> GetListOfMatchingFiles(this string environementPath, bool isDebugModeActive, string cadId, MappingFileType? fileTypeFilter = null)
+        public static List<FileInfo> GetListOfMatchingFiles(this string environmentPath, bool isDebugModeActive, string cadId, MappingFileType? fileTypeFilter = null)
         {
             List<FileInfo> files = new List<FileInfo>();
-            ExecuteBlock(isDebugModeActive, "Getting list of matching files", () => files.AddRange(SearchListOfMatchingFiles(environementPath, cadId, fileTypeFilter)));
+            ExecuteBlock(isDebugModeActive, "Getting list of matching files", () => files.AddRange(SearchListOfMatchingFiles(environmentPath, cadId, fileTypeFilter)));
             return files;
         }
 
@@ -98,12 +98,12 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         /// folders that do not exist are skipped, so "C:\a;;C:\missing;C:\b" searches only C:\a and
         /// C:\b.
         /// </summary>
-        private static IEnumerable<FileInfo> SearchListOfMatchingFiles(string environementPath, string cadId, MappingFileType? fileTypeFilter = null)
+        private static IEnumerable<FileInfo> SearchListOfMatchingFiles(string environmentPath, string cadId, MappingFileType? fileTypeFilter = null)
         {
             MappingFileHelper mappingFileHelper = new MappingFileHelper(cadId);
             // This filter is deferred. Folder existence is checked while enumerating, not when the
             // list is split.
-            IEnumerable<string> paths = environementPath.Split(';').Where(p => !string.IsNullOrEmpty(p) && new DirectoryInfo(p).Exists);
+            IEnumerable<string> paths = environmentPath.Split(';').Where(p => !string.IsNullOrEmpty(p) && new DirectoryInfo(p).Exists);
 
             foreach (string path in paths)
             {
@@ -124,17 +124,17 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         /// Same timing wrapper as GetListOfMatchingFiles, but it returns solid-converter file infos
         /// instead of plain files.
         /// </summary>
-        public static List<SolidConverterFileInfo> GetListOfMatchingFileInfos(this string environementPath, bool isDebugModeActive, string cadId)
+        public static List<SolidConverterFileInfo> GetListOfMatchingFileInfos(this string environmentPath, bool isDebugModeActive, string cadId)
         {
             List<SolidConverterFileInfo> fileInfos = new List<SolidConverterFileInfo>();
-            ExecuteBlock(isDebugModeActive, "Getting list of matching file infos", () => fileInfos.AddRange(SearchListOfMatchingFileInfos(environementPath, cadId)));
+            ExecuteBlock(isDebugModeActive, "Getting list of matching file infos", () => fileInfos.AddRange(SearchListOfMatchingFileInfos(environmentPath, cadId)));
             return fileInfos;
         }
 
-        private static IEnumerable<SolidConverterFileInfo> SearchListOfMatchingFileInfos(string environementPath, string cadId)
+        private static IEnumerable<SolidConverterFileInfo> SearchListOfMatchingFileInfos(string environmentPath, string cadId)
         {
             MappingFileHelper mappingFileHelper = new MappingFileHelper(cadId);
-            IEnumerable<string> paths = environementPath.Split(';').Where(p => !string.IsNullOrEmpty(p) && new DirectoryInfo(p).Exists);
+            IEnumerable<string> paths = environmentPath.Split(';').Where(p => !string.IsNullOrEmpty(p) && new DirectoryInfo(p).Exists);
 
             foreach (string path in paths)
             {
@@ -188,9 +188,9 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         /// A value that fails conversion is only logged as a warning. The entry is still returned,
         /// with Value holding whatever TryConvertValue put out.
         /// </summary>
-        public static ParameterValue ToValue(this KeyValuePair<int, MappingValPart> mapingValParts, Type type, string parameterName)
+        public static ParameterValue ToValue(this KeyValuePair<int, MappingValPart> mappingValPart, Type type, string parameterName)
         {            
-            string value = mapingValParts.Value.sVal;
+            string value = mappingValPart.Value.sVal;
             object parameterValue;
             bool success = value.TryConvertValue(type, out parameterValue);
 
@@ -203,11 +203,11 @@ namespace IXVANOR.Cam.DataService.ALTABEX
             // indexing.
             return new ParameterValue
                 {
-                    Index = mapingValParts.Key,
+                    Index = mappingValPart.Key,
                     Value = parameterValue,
-                    KeyValue1 = mapingValParts.Value.lsKeyVal[0],
-                    KeyValue2 = mapingValParts.Value.lsKeyVal[1],
-                    KeyValue3 = mapingValParts.Value.lsKeyVal[2]
+                    KeyValue1 = mappingValPart.Value.lsKeyVal[0],
+                    KeyValue2 = mappingValPart.Value.lsKeyVal[1],
+                    KeyValue3 = mappingValPart.Value.lsKeyVal[2]
                 };
         }
 
@@ -389,7 +389,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         /// Rows are positional and need at least 23 entries, since index 22 is used. Index 0 is not
         /// read. ListPosition at index 1 must be numeric, or Convert throws.
         /// </summary>
-        public static ToolListEntry ToolListEntry(this List<Tuple<string, string>> listListData)
+        public static ToolListEntry ToToolListEntry(this List<Tuple<string, string>> listListData)
         {
             return new ToolListEntry
                 {
