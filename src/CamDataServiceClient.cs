@@ -1752,17 +1752,17 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 
         private void LogToolListTransfer(string msListId, string msNcProgram, string msPartName, string msMachineId, IEnumerable<clrListList> lclrListList, short bDelete, short delListListIdTypeBitMode)
         {
-            Logger.Trace($"{nameof(msListId)}: {Convert.ToString(msListId)}");
-            Logger.Trace($"{nameof(msNcProgram)}: {Convert.ToString(msNcProgram)}");
-            Logger.Trace($"{nameof(msPartName)}: {Convert.ToString(msPartName)}");
-            Logger.Trace($"{nameof(msMachineId)}: {Convert.ToString(msMachineId)}");
-            Logger.Trace($"{nameof(bDelete)}: {Convert.ToString(bDelete)}");
-            Logger.Trace($"{nameof(delListListIdTypeBitMode)}: {Convert.ToString(delListListIdTypeBitMode)}");
+            Logger.Trace($"{nameof(msListId)}: {msListId}");
+            Logger.Trace($"{nameof(msNcProgram)}: {msNcProgram}");
+            Logger.Trace($"{nameof(msPartName)}: {msPartName}");
+            Logger.Trace($"{nameof(msMachineId)}: {msMachineId}");
+            Logger.Trace($"{nameof(bDelete)}: {bDelete}");
+            Logger.Trace($"{nameof(delListListIdTypeBitMode)}: {delListListIdTypeBitMode}");
 
             foreach (var clrListList in lclrListList)
             {
                 // The entries are logged in the same form that is passed to UpSertList.
-                Logger.Trace("{0} / {1} / {2} / {3}", Convert.ToString(clrListList.m_sId), Convert.ToString(clrListList.m_IdType), Convert.ToString(clrListList.m_sToolNumber), Convert.ToString(clrListList.m_sCutTime));
+                Logger.Trace("{0} / {1} / {2} / {3}", clrListList.m_sId, clrListList.m_IdType, clrListList.m_sToolNumber, clrListList.m_sCutTime);
             }
         }
 

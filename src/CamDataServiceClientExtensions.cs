@@ -196,7 +196,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
 
             if (!success)
             {
-                Logger.Warn(string.Format("Error on type conversion for parameter [{0}] with value [{1}] to type [{2}]", parameterName, Convert.ToString(value), type));
+                Logger.Warn(string.Format("Error on type conversion for parameter [{0}] with value [{1}] to type [{2}]", parameterName, value, type));
             }
 
             // The entry needs at least three key values in lsKeyVal. A shorter list throws on
