@@ -824,8 +824,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     // returned them.
                     foreach (List<clrMappingValBase> mappingValuesList in mappingValuesLists)
                     {
-                        var tool = mappingValuesList.ToTool();
-                        tools.Add(tool);
+                        tools.Add(mappingValuesList.ToTool());
                     }
                 });
 
@@ -1535,8 +1534,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     foreach (List<Tuple<string, string>> machineData in machineDatas)
                     {
                         // Each row returned by GetMachineData becomes one Machine.
-                        Mapping.Tool.DataContracts.Models.Machine machine = machineData.ToMachine();
-                        machines.Add(machine);
+                        machines.Add(machineData.ToMachine());
                     }
                 });
 

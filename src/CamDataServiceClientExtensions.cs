@@ -154,7 +154,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
             // are used both for the parameter and for converting each of its values.
             FieldTypeInfo fieldInfo = _fieldTypeResolverCache.Convert(mappingVal.sFieldTypeId);
 
-            var parameter = new Parameter(mappingVal.sParameterId, fieldInfo.Type)
+            return new Parameter(mappingVal.sParameterId, fieldInfo.Type)
                 {
                     Description = mappingVal.sParameterName,
                     MaxLength = fieldInfo.MaxLength,
@@ -166,8 +166,6 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     Order = mappingVal.SortPos == MappingConstants.SHRT_MIN ? (int?)null : mappingVal.SortPos,
                     Values = mappingVal.Val.Select(v => v.ToValue(fieldInfo.Type, mappingVal.sParameterId)).ToList()
                 };
-
-            return parameter;
         }
 
         /// <summary>
@@ -276,7 +274,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         {
             FieldTypeInfo fieldInfo = _fieldTypeResolverCache.Convert(mappingVal.m_sFieldTypeId);
 
-            var parameter = new Parameter(mappingVal.m_sParameterId, fieldInfo.Type)
+            return new Parameter(mappingVal.m_sParameterId, fieldInfo.Type)
                 {
                     Description = mappingVal.m_sInterfaceClassGroupFieldsName,
                     MaxLength = fieldInfo.MaxLength,
@@ -288,9 +286,6 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                     Order = null,
                     Values = mappingVal.m_Val.Select(v => v.ToValue(fieldInfo.Type, mappingVal.m_sParameterId)).ToList()
                 };
-
-            return parameter;            
-
         }
 
         public static clrMappingParameterFilter ToClrMappingParameterFilter(this ParameterFilter parameterFilter)
@@ -482,23 +477,15 @@ namespace IXVANOR.Cam.DataService.ALTABEX
         {
             // Keys are looked up by exact, case-sensitive match. A key that is missing gives null
             // for that property.
-            string userId = systemDataList.GetValueOrDefault(SystemDataConstants.UserIdKey);
-            string language = systemDataList.GetValueOrDefault(SystemDataConstants.LanguageKey);
-            string dataLanguage = systemDataList.GetValueOrDefault(SystemDataConstants.DataLanguageKey);
-            string cadDestination = systemDataList.GetValueOrDefault(SystemDataConstants.ConnectionStringKey);
-            string providerName = systemDataList.GetValueOrDefault(SystemDataConstants.ProviderNameKey);
-            string dataSource = systemDataList.GetValueOrDefault(SystemDataConstants.DataSourceKey);
-            string initialCatalog = systemDataList.GetValueOrDefault(SystemDataConstants.InitialCatalogKey);
-
             return new SystemInfo
                 {
-                    UserId = userId,
-                    Language = language,
-                    DataLanguage = dataLanguage,
-                    CadDestination = cadDestination,
-                    ProviderName = providerName,
-                    DataSource = dataSource,
-                    InitialCatalog = initialCatalog
+                    UserId = systemDataList.GetValueOrDefault(SystemDataConstants.UserIdKey),
+                    Language = systemDataList.GetValueOrDefault(SystemDataConstants.LanguageKey),
+                    DataLanguage = systemDataList.GetValueOrDefault(SystemDataConstants.DataLanguageKey),
+                    CadDestination = systemDataList.GetValueOrDefault(SystemDataConstants.ConnectionStringKey),
+                    ProviderName = systemDataList.GetValueOrDefault(SystemDataConstants.ProviderNameKey),
+                    DataSource = systemDataList.GetValueOrDefault(SystemDataConstants.DataSourceKey),
+                    InitialCatalog = systemDataList.GetValueOrDefault(SystemDataConstants.InitialCatalogKey)
                 };
         }
 
