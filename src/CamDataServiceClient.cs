@@ -11,6 +11,7 @@ using IXVANOR.Cam.DataService.Contracts;
 using IXVANOR.Cam.DataService.ALTABEX.Configuration;
 using IXVANOR.External.Logger;
 using IXVANOR.Mapping.Tool.DataContracts.FileHandling;
+using static IXVANOR.Cam.DataService.ALTABEX.Constants;
 
 namespace IXVANOR.Cam.DataService.ALTABEX
 {
@@ -985,7 +986,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 // plain decimal string. For example, listPosition 3 matches "3" but not "03" or "
                 // 3". If no entry matches, or the matching entry has no "ID" item, the method
                 // returns null instead of throwing.
-                var listData = listListDatas.FirstOrDefault(lld => lld.Any(ld => ld.Item1 == Constants.MappingConstants.ListPositionKey && ld.Item2 == listPosition.ToString()));
+                var listData = listListDatas.FirstOrDefault(lld => lld.Any(ld => ld.Item1 == MappingConstants.ListPositionKey && ld.Item2 == listPosition.ToString()));
 
                 if (listData == null)
                 {
@@ -993,7 +994,7 @@ namespace IXVANOR.Cam.DataService.ALTABEX
                 }
                 else
                 {
-                    var toolIdTuple = listData.FirstOrDefault(ld => ld.Item1 == Constants.MappingConstants.EntryIdKey);
+                    var toolIdTuple = listData.FirstOrDefault(ld => ld.Item1 == MappingConstants.EntryIdKey);
 
                     if (toolIdTuple == null)
                     {
